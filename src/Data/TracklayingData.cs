@@ -154,13 +154,12 @@ namespace BrireMex.Data
 								// 处理轨道板数据并添加到输出树中
 								ProcessTrackSlab(startData, endData, inputTypes, i,
 									rowIdx / 2, ref cornersTree, ref staTree, ref planesTree, ref typesTree, ref axisPtsTree);
-								
-								// Runs after every slab and walks the whole axis point tree each
-								// time, so axisTree gains curves for all points gathered so far;
-								// maxDist is 1 unit.
-								GenerateAxisCurves(1, ref axisPtsTree, ref axisTree);
 							}
 						}
+
+						// Runs once, after all slabs are read, over the whole axis point tree;
+						// maxDist is 1 unit.
+						GenerateAxisCurves(1, ref axisPtsTree, ref axisTree);
 					}
 				}
 

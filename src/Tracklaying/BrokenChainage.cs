@@ -1,7 +1,7 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
-using BrireMex.TypeData;
+using static BrireMex.Tracklaying.TypeData;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

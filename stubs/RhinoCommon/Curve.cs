@@ -59,7 +59,7 @@ namespace Rhino.Geometry
         Coincident = 3,
     }
 
-    public abstract class Curve : GeometryBase
+    public abstract partial class Curve : GeometryBase
     {
         private List<Point3d> vertices;
 
@@ -207,8 +207,6 @@ namespace Rhino.Geometry
 
         public NurbsCurve ToNurbsCurve() => throw new NotImplementedException();
 
-        public PolyCurve ToArcsAndLines(double tolerance, double angleTolerance, double minimumLength, double maximumLength) => throw new NotImplementedException();
-
         public Curve Trim(double t0, double t1) => throw new NotImplementedException();
 
         public Curve Extend(CurveEnd side, double length, CurveExtensionStyle style) => throw new NotImplementedException();
@@ -222,8 +220,6 @@ namespace Rhino.Geometry
         public Curve[] DuplicateSegments() => throw new NotImplementedException();
 
         public Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle) => throw new NotImplementedException();
-
-        public Curve[] OffsetOnSurface(BrepFace face, double distance, double fittingTolerance) => throw new NotImplementedException();
 
         public static Curve ProjectToPlane(Curve curve, Plane plane) => throw new NotImplementedException();
 

@@ -1,6 +1,6 @@
 // Part of the stand-in for RhinoCommon (Rhino's geometry SDK) written for this project; it is not
 // the real library. The Intersection methods throw NotImplementedException for now; the class is
-// partial so its curve and mesh parts can move to files of their own. IntersectionEvent and
+// partial: its mesh part is in MeshIntersection.cs. IntersectionEvent and
 // CurveIntersections are plain data.
 using System;
 using System.Collections;
@@ -13,15 +13,6 @@ namespace Rhino.Geometry.Intersect
         public static CurveIntersections CurveSelf(Curve curve, double tolerance) => throw new NotImplementedException();
 
         public static CurveIntersections CurveCurve(Curve curveA, Curve curveB, double tolerance, double overlapTolerance) => throw new NotImplementedException();
-    }
-
-    public static partial class Intersection
-    {
-        // The section polylines where the plane cuts the mesh; null when it misses.
-        public static Polyline[] MeshPlane(Mesh mesh, Plane plane) => throw new NotImplementedException();
-
-        // The ray parameter of the first hit, or a negative number when the ray misses.
-        public static double MeshRay(Mesh mesh, Ray3d ray) => throw new NotImplementedException();
     }
 
     // One curve intersection: a point (PointA/ParameterA on curve A, PointB/ParameterB on curve B)

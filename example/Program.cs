@@ -4,9 +4,13 @@
 //   DEFINITION-FILE  solves the file's lines in order and prints each component's messages and outputs.
 // A definition line is `id: Component Input=value Input=value ...`; blank lines and # lines are skipped.
 // The component goes by class name, an input by name or nickname. Tokens split on spaces outside double
-// quotes ("Boundary Curve"=... or T="a b"). A value is items split by '|', read by the input's type
-// (see Reader.cs); an item may start with {i;j} to put it and the items after it on that path
-// (default {0}). A value @id.Output wires the whole tree of an earlier line's output.
+// quotes ("Boundary Curve"=... or T="a b"). A value is items split by '|'; an item may start with {i;j}
+// to put it and the items after it on that path (default {0}). A value @id.Output wires the whole tree
+// of an earlier line's output. Items are read by the input's type (Reader.cs): number, integer, boolean
+// and text as written; interval a,b; point, vector and plane (its origin) x,y,z; line x,y,z;x,y,z;
+// curve x,y,z;x,y,z;... (closed when the last point repeats the first); Brep, surface and mesh a planar
+// polygon x,y,z;...; a geometry or generic input takes text:VALUE@x,y,z (a TextEntity), a point, a
+// curve, a number or else text. Relative file paths are passed as written.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -196,20 +200,30 @@ static class Program
         double number => Num(number),
         Interval interval => $"interval {Num(interval.T0)},{Num(interval.T1)}",
         Point3d point => "point " + Xyz(point),
-        Vector3d vector => $"vector {Num(vector.X)},{Num(vector.Y)},{Num(vector.Z)}",
-        Plane plane => $"plane origin {Xyz(plane.Origin)} normal {Num(plane.ZAxis.X)},{Num(plane.ZAxis.Y)},{Num(plane.ZAxis.Z)}",
+        Vector3d vector => "vector " + Xyz(vector),
+        Plane plane => $"plane origin {Xyz(plane.Origin)} normal {Xyz(plane.ZAxis)}",
         Line line => $"line {Xyz(line.From)} to {Xyz(line.To)}",
         Curve curve => $"curve {(curve.IsClosed ? "closed" : "open")} {string.Join(" ", curve.ToNurbsCurve().Points.Select(p => Xyz(p.Location)))}",
-        Brep brep => $"brep faces {brep.Faces.Count} edges {brep.Edges.Count} area {Num(AreaMassProperties.Compute(brep)?.Area ?? double.NaN)}",
-        Surface surface => $"surface area {Num(AreaMassProperties.Compute(surface)?.Area ?? double.NaN)}",
+        Brep brep => $"brep faces {brep.Faces.Count} edges {brep.Edges.Count()} area {Num(brep.GetArea())}",
+        Surface surface => "surface corners " + string.Join(" ", Corners(surface).Select(Xyz)),
         Mesh mesh => $"mesh vertices {mesh.Vertices.Count} faces {mesh.Faces.Count}",
-        SubD subD => $"subd faces {subD.Faces.Count}",
+        SubD subD => "subd " + Box(subD.GetBoundingBox(true)),
         TextEntity entity => $"text \"{entity.PlainText}\" at {Xyz(entity.Plane.Origin)}",
         IDictionary dictionary => "{" + string.Join(", ", dictionary.Keys.Cast<object>().Select(k => $"{k}: {Show(dictionary[k])}")) + "}",
         _ => Convert.ToString(value, Inv),
     };
 
+    static IEnumerable<Point3d> Corners(Surface surface)
+    {
+        Interval u = surface.Domain(0), v = surface.Domain(1);
+        return new[] { surface.PointAt(u.T0, v.T0), surface.PointAt(u.T1, v.T0), surface.PointAt(u.T1, v.T1), surface.PointAt(u.T0, v.T1) };
+    }
+
+    static string Box(BoundingBox box) => $"box {Xyz(box.Min)} to {Xyz(box.Max)}";
+
     static string Xyz(Point3d point) => $"{Num(point.X)},{Num(point.Y)},{Num(point.Z)}";
+
+    static string Xyz(Vector3d vector) => $"{Num(vector.X)},{Num(vector.Y)},{Num(vector.Z)}";
 
     static string Num(double number) => Math.Round(number, 6).ToString(Inv);
 }

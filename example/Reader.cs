@@ -12,8 +12,8 @@ static class Reader
 
     public static object Read(Type goo, string text)
     {
-        if (goo == typeof(GH_Number)) return double.Parse(text, Inv);
-        if (goo == typeof(GH_Integer)) return int.Parse(text, Inv);
+        if (goo == typeof(GH_Number)) return Number(text);
+        if (goo == typeof(GH_Integer)) return int.Parse(text, NumberStyles.Integer, Inv);
         if (goo == typeof(GH_Boolean)) return bool.Parse(text);
         if (goo == typeof(GH_String)) return text;
         if (goo == typeof(GH_Interval)) { var t = Numbers(text, 2); return new Interval(t[0], t[1]); }
@@ -38,21 +38,20 @@ static class Reader
             if (at < 0) throw new FormatException($"'{text}': expected text:VALUE@x,y,z");
             return new TextEntity { PlainText = text.Substring(5, at - 5), Plane = new Plane(Point(text.Substring(at + 1)), Vector3d.ZAxis) };
         }
-        if (text.Contains(';')) return Curve(text);
-        if (text.Split(',').Length == 3) return Point(text);
+        if (text.Split(';').All(IsXyz)) return text.Contains(';') ? Curve(text) : Point(text);
         return double.TryParse(text, NumberStyles.Float, Inv, out double number) ? number : text;
     }
 
     static Brep Brep(string text)
     {
-        // box:x,y,z;x,y,z (two opposite corners) goes here.
-        return Rhino.Geometry.Brep.CreatePlanarBreps(new Curve[] { Closed(Points(text)) }, Tolerance)[0];
+        // Another form, box:x,y,z;x,y,z (two opposite corners; the stand-in has Brep.CreateFromBox), goes here.
+        return Rhino.Geometry.Brep.CreatePlanarBreps(new[] { Closed(Points(text)) }, Tolerance)?.FirstOrDefault()
+            ?? throw new FormatException($"'{text}' is not a planar polygon");
     }
 
     static Mesh Mesh(string text)
     {
-        var points = Points(text);
-        if (points.Length > 3 && points[^1].Equals(points[0])) points = points[..^1];
+        var points = Open(Points(text));
         var mesh = new Mesh();
         foreach (var point in points) mesh.Vertices.Add(point);
         if (points.Length == 4) mesh.Faces.AddFace(0, 1, 2, 3);
@@ -63,16 +62,24 @@ static class Reader
     // A polyline through the points, closed when the last point repeats the first.
     static Curve Curve(string text) => new PolylineCurve(Points(text));
 
+    // A polygon's polyline, closed whether or not the last point repeats the first.
     static Curve Closed(Point3d[] points) =>
         new PolylineCurve(points[^1].Equals(points[0]) ? points : points.Append(points[0]).ToArray());
 
+    static Point3d[] Open(Point3d[] points) => points.Length > 3 && points[^1].Equals(points[0]) ? points[..^1] : points;
+
     static Point3d[] Points(string text) => text.Split(';').Select(Point).ToArray();
+
+    static double Number(string text) => double.Parse(text, NumberStyles.Float, Inv);
+
+    static bool IsXyz(string text) =>
+        text.Split(',') is { Length: 3 } parts && parts.All(part => double.TryParse(part, NumberStyles.Float, Inv, out _));
 
     static Point3d Point(string text) { var p = Numbers(text, 3); return new Point3d(p[0], p[1], p[2]); }
 
     static double[] Numbers(string text, int count)
     {
-        var numbers = text.Split(',').Select(part => double.Parse(part, Inv)).ToArray();
+        var numbers = text.Split(',').Select(Number).ToArray();
         if (numbers.Length != count) throw new FormatException($"'{text}': expected {count} numbers");
         return numbers;
     }

@@ -56,7 +56,8 @@ namespace Grasshopper.Kernel.Types
     public static class GH_Convert
     {
         /// <summary>Converts a plain value: numbers and integers into each other (rounding), anything to
-        /// text, text to numbers and booleans, and a value to any type it already is.</summary>
+        /// text, text to numbers and booleans, a one-face Brep to its surface, and a value to any type
+        /// it already is.</summary>
         public static bool TryCast<Q>(object value, out Q target)
         {
             target = default;
@@ -69,6 +70,7 @@ namespace Grasshopper.Kernel.Types
             else if (type == typeof(int) && (value is double || value is string)) result = (int)Math.Round(Convert.ToDouble(value, CultureInfo.InvariantCulture));
             else if (type == typeof(bool) && value is string text && bool.TryParse(text, out bool flag)) result = flag;
             else if (type == typeof(bool) && (value is int || value is double)) result = Convert.ToDouble(value) != 0;
+            else if (type == typeof(Surface) && value is Brep brep && brep.Faces.Count == 1) result = brep.Faces[0];
             else return false;
             target = (Q)result;
             return true;

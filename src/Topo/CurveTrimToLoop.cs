@@ -196,8 +196,8 @@ namespace BrireMex.Topo
             var queue = new Queue<int>();
             for (int i = 0; i < uniquePoints.Count; i++)
             {
-                // A node touched by only one segment is a dangling end, and pruning starts from
-                // these.
+                // A node touched by only one segment is a dangling end (unless that segment is a
+                // loop, skipped below), and pruning starts from these.
                 if (adj[i].Count == 1) queue.Enqueue(i);
             }
 
@@ -212,6 +212,8 @@ namespace BrireMex.Topo
 
                 // 自身悬挂分支
                 int edgeIdx = adj[u].First();
+                // A segment starting and ending here is a closed loop, not a dangling branch.
+                if (startNodes[edgeIdx] == endNodes[edgeIdx]) continue;
                 validEdges[edgeIdx] = false;
 
                 int otherNode = startNodes[edgeIdx];

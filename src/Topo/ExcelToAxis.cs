@@ -119,6 +119,8 @@ namespace BrireMex.Topo
         {
             // FileShare.ReadWrite allows the workbook to be read while another program still has
             // it open for writing.
+            // Registers the code-page encodings ExcelDataReader needs on .NET, as TracklayingData does.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             using (var stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = ExcelReaderFactory.CreateReader(stream))
             {

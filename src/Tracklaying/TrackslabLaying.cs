@@ -168,7 +168,7 @@ namespace BrireMex.Tracklaying
 
                         // 3.3 推送引擎监控
                         string brokenStr = subBrokens.Count > 0 ? $" | 包含断链:{subBrokens.Count}处" : "";
-                        string sumStr = $"区间[{sub.T0:F4} - {sub.T1:F4}] | 板缝极值:[{minGap:F4}, {maxGap:F4}] | 调缝:{bestCombo.Times}次 | {string.Join(", ", slabLengths.Select((len, idx) => $"{len}m:{bestCombo.Counts[idx]}块").Where(s => !s.EndsWith("0块")))}{brokenStr}";
+                        string sumStr = $"区间[{sub.T0:F4} - {sub.T1:F4}] | 板缝极值:[{minGap:F4}, {maxGap:F4}] | 调缝:{bestCombo.Times}次 | {string.Join(", ", slabLengths.Select((len, idx) => $"{len}m:{bestCombo.Counts[idx]}块").Where(s => !s.EndsWith(":0块")))}{brokenStr}";
                         sumTree.Append(new GH_String(sumStr), path);
                     }
 

@@ -228,7 +228,7 @@ namespace BrireMex.Tunnel_Shield
                 // dropped.
                 double Radians = RhinoMath.ToRadians(Math.Abs(degree));
 
-                if (Radians > 50)
+                if (Math.Abs(degree) > 50)
                     throw new ArgumentException("Key joint degree should ≤50°\nKey块接缝偏移角度应≤50°！");
 
                 ljAngleProperty?.SetValue(segment, Radians);

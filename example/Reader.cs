@@ -42,9 +42,12 @@ static class Reader
         return double.TryParse(text, NumberStyles.Float, Inv, out double number) ? number : text;
     }
 
+    // A planar polygon, or box:x,y,z;x,y,z, the box with those two opposite corners.
     static Brep Brep(string text)
     {
-        // Another form, box:x,y,z;x,y,z (two opposite corners; the stand-in has Brep.CreateFromBox), goes here.
+        if (text.StartsWith("box:"))
+            return Rhino.Geometry.Brep.CreateFromBox(new Box(Plane.WorldXY, Points(text.Substring(4))))
+                ?? throw new FormatException($"'{text}' is not a box with volume");
         return Rhino.Geometry.Brep.CreatePlanarBreps(new[] { Closed(Points(text)) }, Tolerance)?.FirstOrDefault()
             ?? throw new FormatException($"'{text}' is not a planar polygon");
     }

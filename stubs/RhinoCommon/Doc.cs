@@ -1,10 +1,10 @@
 // Part of the stand-in for RhinoCommon (Rhino's geometry SDK) written for this project; it is not
 // the real library. RhinoDoc.ActiveDoc is one in-memory document with an absolute tolerance of
-// 0.001; its DimStyles table works (a plain list of styles). RhinoObject and TextObject are plain
-// data holders. InstanceDefinitions.FindId and InstanceDefinition.GetObjects throw
-// NotImplementedException for now.
+// 0.001; its DimStyles and InstanceDefinitions tables work (plain lists). RhinoObject and
+// TextObject are plain data holders.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Rhino.DocObjects;
 using Rhino.DocObjects.Tables;
 using Rhino.Geometry;
@@ -49,14 +49,19 @@ namespace Rhino.DocObjects
         public TextEntity TextGeometry => (TextEntity)Geometry;
     }
 
-    // A block definition.
+    // A block definition: the objects it is made of.
     public class InstanceDefinition
     {
-        internal InstanceDefinition()
+        private readonly RhinoObject[] objects;
+
+        internal InstanceDefinition(IEnumerable<RhinoObject> objects)
         {
+            this.objects = objects.ToArray();
         }
 
-        public RhinoObject[] GetObjects() => throw new NotImplementedException();
+        public Guid Id { get; } = Guid.NewGuid();
+
+        public RhinoObject[] GetObjects() => (RhinoObject[])objects.Clone();
     }
 }
 
@@ -105,10 +110,28 @@ namespace Rhino.DocObjects.Tables
 
     public class InstanceDefinitionTable
     {
+        private readonly List<InstanceDefinition> definitions = new List<InstanceDefinition>();
+
         internal InstanceDefinitionTable()
         {
         }
 
-        public InstanceDefinition FindId(Guid id) => throw new NotImplementedException();
+        public InstanceDefinition this[int index] => definitions[index];
+
+        public InstanceDefinition FindId(Guid id) => definitions.Find(definition => definition.Id == id);
+
+        // Adds a definition made of copies of the geometry moved so that basePoint is the block's
+        // origin, and returns its index. The name and description are not kept.
+        public int Add(string name, string description, Point3d basePoint, IEnumerable<GeometryBase> geometry)
+        {
+            var move = Transform.Translation(Point3d.Origin - basePoint);
+            definitions.Add(new InstanceDefinition(geometry.Select(item =>
+            {
+                var copy = item.Duplicate();
+                copy.Transform(move);
+                return new RhinoObject(copy);
+            })));
+            return definitions.Count - 1;
+        }
     }
 }

@@ -1,7 +1,8 @@
 // Part of the stand-in for RhinoCommon (Rhino's geometry SDK) written for this project; it is not
-// the real library. GeometryBase's members are virtual and throw NotImplementedException unless a
-// subclass overrides them (Curve does). Point and InstanceReferenceGeometry are plain data holders;
-// Hatch has no members of its own.
+// the real library. GeometryBase's members are virtual and throw NotImplementedException where a
+// subclass does not override them (Curve, Mesh, Brep, Surface, Point and Hatch override the ones
+// their callers use). InstanceReferenceGeometry is a plain data holder: its Transform and
+// Duplicate throw.
 using System;
 using Rhino.Runtime;
 
@@ -24,25 +25,46 @@ namespace Rhino.Geometry
 
     public class Point : GeometryBase
     {
-        internal Point(Point3d location)
+        public Point(Point3d location)
         {
             Location = location;
         }
 
-        public Point3d Location { get; }
+        public Point3d Location { get; private set; }
+
+        public override bool Transform(Transform xform)
+        {
+            Location = xform.TransformPoint(Location);
+            return true;
+        }
+
+        public override GeometryBase Duplicate() => new Point(Location);
     }
 
+    // The region inside a closed planar boundary curve; pattern, rotation and scale are not kept.
     public class Hatch : GeometryBase
     {
-        internal Hatch()
+        private readonly Curve boundary;
+
+        private Hatch(Curve boundary)
         {
+            this.boundary = boundary;
         }
+
+        // One hatch for a closed planar curve (within tolerance), none for any other curve.
+        public static Hatch[] Create(Curve curve, int hatchPatternIndex, double rotationRadians, double scale, double tolerance)
+        {
+            if (curve == null || !curve.IsClosed || !AreaMassProperties.IsPlanar(curve.Vertices, tolerance)) return new Hatch[0];
+            return new[] { new Hatch((Curve)curve.Duplicate()) };
+        }
+
+        public override BoundingBox GetBoundingBox(bool accurate) => boundary.GetBoundingBox(accurate);
     }
 
     // A block instance: the definition it places and the transform that places it.
     public class InstanceReferenceGeometry : GeometryBase
     {
-        internal InstanceReferenceGeometry(Guid instanceDefinitionId, Transform transform)
+        public InstanceReferenceGeometry(Guid instanceDefinitionId, Transform transform)
         {
             ParentIdefId = instanceDefinitionId;
             Xform = transform;

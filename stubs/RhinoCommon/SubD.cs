@@ -1,17 +1,26 @@
 // Part of the stand-in for RhinoCommon (Rhino's geometry SDK) written for this project; it is not
-// the real library. SubD.CreateFromMesh throws NotImplementedException for now, as do the
-// GeometryBase members SubD inherits; SubDCreationOptions holds nothing yet.
-using System;
-
+// the real library. Rhino's subdivision kernel is not rebuilt: a SubD only holds a copy of the mesh
+// it was made from as its control net, and is never subdivided or smoothed. CreateFromMesh and
+// GetBoundingBox (the control net's box) work; the other GeometryBase members SubD inherits throw
+// NotImplementedException. SubDCreationOptions holds nothing.
 namespace Rhino.Geometry
 {
     public class SubD : GeometryBase
     {
-        internal SubD()
+        private SubD(Mesh controlNet)
         {
+            ControlNet = controlNet;
         }
 
-        public static SubD CreateFromMesh(Mesh mesh, SubDCreationOptions options) => throw new NotImplementedException();
+        internal Mesh ControlNet { get; }
+
+        // Null for a missing or invalid mesh.
+        public static SubD CreateFromMesh(Mesh mesh, SubDCreationOptions options)
+        {
+            return mesh != null && mesh.IsValid ? new SubD(mesh.DuplicateMesh()) : null;
+        }
+
+        public override BoundingBox GetBoundingBox(bool accurate) => ControlNet.GetBoundingBox(accurate);
     }
 
     public class SubDCreationOptions

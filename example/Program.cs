@@ -9,7 +9,7 @@
 // of an earlier line's output. Items are read by the input's type (Reader.cs): number, integer, boolean
 // and text as written; interval a,b; point, vector and plane (its origin) x,y,z; line x,y,z;x,y,z;
 // curve x,y,z;x,y,z;... (closed when the last point repeats the first); Brep, surface and mesh a planar
-// polygon x,y,z;...; a geometry or generic input takes text:VALUE@x,y,z (a TextEntity), a point, a
+// polygon x,y,z;... (a Brep also box:x,y,z;x,y,z, two opposite corners); a geometry or generic input takes text:VALUE@x,y,z (a TextEntity), a point, a
 // curve, a number or else text. Relative file paths are passed as written.
 using System;
 using System.Collections;

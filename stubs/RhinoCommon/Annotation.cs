@@ -27,19 +27,11 @@ namespace Rhino.DocObjects
     {
         Left = 0,
         Center = 1,
-        Right = 2,
-        Auto = 3,
     }
 
     public enum TextVerticalAlignment
     {
         Top = 0,
-        MiddleOfTop = 1,
-        BottomOfTop = 2,
-        Middle = 3,
-        MiddleOfBottom = 4,
-        Bottom = 5,
-        BottomOfBoundingBox = 6,
     }
 
     // Id and Index are set when the style is added to a document's DimStyles table; a style not in

@@ -19,17 +19,11 @@ namespace Rhino.Geometry
 
     public enum CurveOffsetCornerStyle
     {
-        None = 0,
-        Sharp = 1,
         Round = 2,
-        Smooth = 3,
-        Chamfer = 4,
     }
 
     public enum CurveExtensionStyle
     {
-        Line = 0,
-        Arc = 1,
         Smooth = 2,
     }
 
@@ -37,10 +31,6 @@ namespace Rhino.Geometry
     {
         Uniform = 0,
         Chord = 1,
-        ChordSquareRoot = 2,
-        UniformPeriodic = 3,
-        ChordPeriodic = 4,
-        ChordSquareRootPeriodic = 5,
     }
 
     public enum CurveOrientation

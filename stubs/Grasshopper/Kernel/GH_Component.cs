@@ -10,7 +10,7 @@ using Rhino.Geometry;
 
 namespace Grasshopper.Kernel
 {
-    public enum GH_RuntimeMessageLevel { Blank, Remark, Warning, Error }
+    public enum GH_RuntimeMessageLevel { Remark, Warning, Error }
 
     public class GH_ComponentParamServer
     {

@@ -115,6 +115,8 @@ namespace BrireMex.Tests.DataComponents
             Assert.Equal("Index,StartSTAofSlab,EndSTAofSlab,FrontGap,BackGap,LengthOfSlab,Mark", table[0]);
             Assert.Equal("1,0.0250,4.9750,0.0250,0.0600,4.9500,", table[1]);
             Assert.Equal(5, table.Count);
+            // A count of ten keeps its entry in the summary; only zero counts are left out.
+            Assert.EndsWith("调缝:0次 | 4.95m:10块", Host.All<string>(Lay(new Interval(0, 50), 0.05), 1)[0]);
         }
 
         // A structural joint (01) at STA 10 allows gaps of 0.05-0.06 on either side; a crossing

@@ -117,10 +117,10 @@ namespace BrireMex.Topo
         /// </summary>
         private void ReadExcelWithDynamicHeader(string path, List<Point3d> points, int workbookIndex)
         {
-            // FileShare.ReadWrite allows the workbook to be read while another program still has
-            // it open for writing.
             // Registers the code-page encodings ExcelDataReader needs on .NET, as TracklayingData does.
             System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+            // FileShare.ReadWrite allows the workbook to be read while another program still has
+            // it open for writing.
             using (var stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = ExcelReaderFactory.CreateReader(stream))
             {

@@ -173,7 +173,8 @@ namespace Rhino.Geometry
                 var chord = new List<Point3d> { start.Point };
                 for (int j = (int)Math.Floor(start.Along) + 1; j < end.Along; j++) chord.Add(path[j]);
                 chord.Add(end.Point);
-                if (!Inside(polygon, (chord[0] + chord[1]) / 2, tolerance)) continue;
+                var boundary = new PolylineCurve(polygon.Append(polygon[0]));
+                if (boundary.Contains((chord[0] + chord[1]) / 2, Plane.WorldXY, tolerance) != PointContainment.Inside) continue;
                 var first = chord.Concat(Walk(polygon, end.Boundary, start.Boundary)).ToList();
                 var second = Enumerable.Reverse(chord).Concat(Walk(polygon, start.Boundary, end.Boundary)).ToList();
                 return Cut(first, path, tolerance).Concat(Cut(second, path, tolerance));
@@ -203,21 +204,6 @@ namespace Rhino.Geometry
             s = Math.Max(0, Math.Min(1, s));
             t = Math.Max(0, Math.Min(1, t));
             return true;
-        }
-
-        // Inside the polygon (even-odd rule) and farther than tolerance from its boundary.
-        private static bool Inside(List<Point3d> polygon, Point3d point, double tolerance)
-        {
-            bool inside = false;
-            for (int i = 0, j = polygon.Count - 1; i < polygon.Count; j = i++)
-            {
-                Point3d a = polygon[j], b = polygon[i];
-                var edge = b - a;
-                double t = Math.Max(0, Math.Min(1, (point - a) * edge / (edge * edge)));
-                if ((a + edge * t).DistanceTo(point) <= tolerance) return false;
-                if ((a.Y > point.Y) != (b.Y > point.Y) && point.X < a.X + (point.Y - a.Y) / (b.Y - a.Y) * (b.X - a.X)) inside = !inside;
-            }
-            return inside;
         }
     }
 

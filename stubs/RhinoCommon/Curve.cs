@@ -305,7 +305,7 @@ namespace Rhino.Geometry
         }
 
         // Where the point projects onto segment ab, from 0 at a to 1 at b.
-        private static double SegmentFraction(Point3d point, Point3d a, Point3d b)
+        internal static double SegmentFraction(Point3d point, Point3d a, Point3d b)
         {
             var d = b - a;
             return d.SquareLength > 0 ? Math.Max(0, Math.Min(1, (point - a) * d / d.SquareLength)) : 0;

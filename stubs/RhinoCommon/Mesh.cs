@@ -161,15 +161,9 @@ namespace Rhino.Geometry
                 bool Left(Point3d from, Point3d to) => Vector3d.CrossProduct(to - from, projected - from) * normal >= 0;
                 if (Left(a, b) && Left(b, c) && Left(c, a)) return projected;
             }
-            return new[] { ClosestOnSegment(point, a, b), ClosestOnSegment(point, b, c), ClosestOnSegment(point, c, a) }
+            return new[] { (From: a, To: b), (From: b, To: c), (From: c, To: a) }
+                .Select(side => side.From + (side.To - side.From) * Curve.SegmentFraction(point, side.From, side.To))
                 .OrderBy(candidate => candidate.DistanceToSquared(point)).First();
-        }
-
-        private static Point3d ClosestOnSegment(Point3d point, Point3d from, Point3d to)
-        {
-            var direction = to - from;
-            double t = direction.SquareLength > 0 ? (point - from) * direction / direction.SquareLength : 0;
-            return from + direction * Math.Max(0, Math.Min(1, t));
         }
 
         // The Delaunay triangulation (Bowyer-Watson) of the points as seen in the plane, each

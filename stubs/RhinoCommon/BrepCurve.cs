@@ -11,29 +11,9 @@ namespace Rhino.Geometry
         public PolyCurve ToArcsAndLines(double tolerance, double angleTolerance, double minimumLength, double maximumLength) =>
             new PolyCurve(Vertices.Skip(1).Select((end, i) => new LineCurve(Vertices[i], end)));
 
-        // The curve laid into the face's plane and moved by distance to its left as seen from the
-        // side the face's normal points to (into the face for an edge that runs along the face's
-        // loop): each segment moves sideways, each vertex to where its moved segments meet.
-        public Curve[] OffsetOnSurface(BrepFace face, double distance, double fittingTolerance)
-        {
-            var plane = face.Frame;
-            var points = Vertices.Select(plane.ClosestPoint).ToList();
-            int last = points.Count - 1;
-            if (last < 1) return null;
-            var sides = new Vector3d[last];
-            for (int i = 0; i < last; i++)
-            {
-                sides[i] = Vector3d.CrossProduct(plane.ZAxis, points[i + 1] - points[i]);
-                sides[i].Unitize();
-            }
-            var moved = new Point3d[points.Count];
-            for (int i = 0; i <= last; i++)
-            {
-                Vector3d before = sides[i > 0 ? i - 1 : IsClosed ? last - 1 : 0], after = sides[i < last ? i : IsClosed ? 0 : last - 1];
-                double turn = 1 + before * after;
-                moved[i] = points[i] + (turn > RhinoMath.SqrtEpsilon ? (before + after) * (distance / turn) : before * distance);
-            }
-            return new Curve[] { new PolylineCurve(moved) };
-        }
+        // The curve laid into the face's plane and offset there to its left as seen from the side the
+        // face's normal points to (into the face for an edge that runs along the face's loop).
+        public Curve[] OffsetOnSurface(BrepFace face, double distance, double fittingTolerance) =>
+            ProjectToPlane(this, face.Frame).Offset(face.Frame, -distance, fittingTolerance, CurveOffsetCornerStyle.Round);
     }
 }

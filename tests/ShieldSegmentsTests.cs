@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using BrireMex.Tests.DataComponents;
 using BrireMex.Tunnel_Shield;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
@@ -28,8 +29,6 @@ public class ShieldSegmentsTests
         comp.ComputeData();
         return comp;
     }
-
-    static List<string> Errors(GH_Component comp) => comp.RuntimeMessages(GH_RuntimeMessageLevel.Error).ToList();
 
     static object Data(GH_Component comp) => comp.Params.Output[0].VolatileData.AllData(true).First();
 
@@ -65,7 +64,7 @@ public class ShieldSegmentsTests
     public void DefaultDataGiveSevenSolidSegmentsAndTwentyHoles()
     {
         var ring = Ring();
-        Assert.Empty(Errors(ring));
+        Assert.Empty(Host.Errors(ring));
         Assert.Equal(new[] { 1, 2, 4 }, new[] { 0, 1, 2 }.Select(g => Out<GH_Brep>(ring, 0, new GH_Path(g)).Count));
         Assert.All(Out<GH_Brep>(ring, 0), b => Assert.True(b.Value.IsSolid));
         Assert.Equal(20, Out<GH_Curve>(ring, 4).Count(c => c.Value.IsClosed));
@@ -81,7 +80,7 @@ public class ShieldSegmentsTests
         var basic = (Basic)((IGH_Goo)Data(comp)).ScriptVariable();
         Assert.Equal((Tilted.Origin, 3000, 350, 1200), (basic.BasePlane.Origin, basic.InnerRadius, basic.Thickness, basic.Width));
         Assert.Contains("Thickness: 350", Out<GH_String>(comp, 1)[0].Value);
-        Assert.NotEmpty(Errors(Solve(new BasicData(), null, 0)));
+        Assert.NotEmpty(Host.Errors(Solve(new BasicData(), null, 0)));
     }
 
     [Fact]
@@ -91,7 +90,7 @@ public class ShieldSegmentsTests
         var holes = (Holes)((IGH_Goo)Data(comp)).ScriptVariable();
         Assert.Equal(new[] { 30.0, 100, 300, 150, 150 }, new[] { holes.BoltDiameter, holes.BoltDistance, holes.HandholeLength, holes.HandholeWidth, holes.HandholeDepth });
         Assert.Contains("HandholeDepth: 150", Out<GH_String>(comp, 1)[0].Value);
-        Assert.NotEmpty(Errors(Solve(new HolesData(), null, null, null, -1.0)));
+        Assert.NotEmpty(Host.Errors(Solve(new HolesData(), null, null, null, -1.0)));
     }
 
     // With no circumferential offsets the segments meet joint to joint, at the front face (where
@@ -100,7 +99,7 @@ public class ShieldSegmentsTests
     public void SegmentsCloseTheRingAtFrontAndBackFaces()
     {
         var ring = Ring(joint: new object[] { R, new double[12], A });
-        Assert.Empty(Errors(ring));
+        Assert.Empty(Host.Errors(ring));
         foreach (bool front in new[] { true, false })
         {
             var spans = Out<GH_Brep>(ring, 0).Select(b =>
@@ -160,8 +159,8 @@ public class ShieldSegmentsTests
     [Fact]
     public void ThicknessAndKeyJointChecksGiveErrors()
     {
-        Assert.Contains(Errors(Ring(basic: new object[] { null, null, 450 })), e => e.Contains("径向偏移值之和"));
-        Assert.Contains(Errors(Solve(new SegmentsData(), null, null, 60.0)), e => e.Contains("50°"));
-        Assert.Empty(Errors(Solve(new SegmentsData(), null, null, 45.0)));
+        Assert.Contains(Host.Errors(Ring(basic: new object[] { null, null, 450 })), e => e.Contains("径向偏移值之和"));
+        Assert.Contains(Host.Errors(Solve(new SegmentsData(), null, null, 60.0)), e => e.Contains("50°"));
+        Assert.Empty(Host.Errors(Solve(new SegmentsData(), null, null, 45.0)));
     }
 }

@@ -65,6 +65,11 @@ namespace BrireMex.Tests.CurveComponents
             Assert.Equal(2, curves.Count);
             Near(left[0], curves[0].PointAtStart);
             Near(left[2], curves[0].PointAtEnd);
+
+            // Along a diagonal the column, 1.5 left of it at stations 0.1 apart, takes its middle point's station.
+            var d = Adjust(Polyline(P(0, 0, 3), P(30, 30, 3), P(60, 30, 3)), 0.3, 3,
+                P(8.868629, 10.989949), P(8.939340, 11.060660), P(9.010051, 11.131371));
+            Assert.All(Host.Branch<Point3d>(d, 0, 0), p => Near(P(8.93934, 11.06066), p, 1e-5));
         }
 
         [Fact]
@@ -131,10 +136,11 @@ namespace BrireMex.Tests.CurveComponents
             Assert.Equal(2, profiles.Count);
             Assert.All(profiles, p => Assert.True(p.IsClosed));
             var boxes = profiles.Select(p => p.GetBoundingBox(true)).ToList();
-            Assert.Equal(new[] { 0.18, 0.3 }, boxes.Select(b => Math.Round(b.Min.Z, 9)));
-            Assert.Equal(new[] { 0.18, 0.3 }, boxes.Select(b => Math.Round(b.Max.Z, 9)));
+            // Raised along Y in the profile's own XY plane.
+            Assert.All(boxes, b => { Assert.Equal(0, b.Min.Z, 9); Assert.Equal(0, b.Max.Z, 9); });
+            Assert.Equal(0.12, boxes[1].Min.Y - boxes[0].Min.Y, 9);
             // Turned by atan(1/40): the left foot, 75 mm out, drops below the rail bottom.
-            Assert.True(boxes[0].Min.Y < -0.0015);
+            Assert.True(boxes[0].Min.Y < 0.18 - 0.0015);
         }
 
         [Fact]
@@ -145,17 +151,17 @@ namespace BrireMex.Tests.CurveComponents
 
             // 150 mm wide and 176 mm high, raised 180 mm; in metres the profile shrinks and the height stays.
             var box = Host.All<Curve>(mm, 0).Single().GetBoundingBox(true);
-            Near(P(-75, 0, 180), box.Min, 1e-6);
-            Near(P(75, 176, 180), box.Max, 1e-6);
+            Near(P(-75, 180), box.Min, 1e-6);
+            Near(P(75, 356), box.Max, 1e-6);
             box = Host.All<Curve>(m, 0).Single().GetBoundingBox(true);
-            Near(P(-0.075, 0, 0.18), box.Min, 1e-9);
-            Near(P(0.075, 0.176, 0.18), box.Max, 1e-9);
+            Near(P(-0.075, 0.18), box.Min, 1e-9);
+            Near(P(0.075, 0.356), box.Max, 1e-9);
 
             // The corners are filleted: at the foot's corner (75, 0) the vertices run round a 2 mm arc.
             var corner = Host.All<Curve>(mm, 0).Single().ToNurbsCurve().Points.Select(p => p.Location)
-                .Where(p => p.DistanceTo(P(75, 0, 180)) < 2.5).ToList();
+                .Where(p => p.DistanceTo(P(75, 180)) < 2.5).ToList();
             Assert.True(corner.Count > 3);
-            Assert.All(corner, p => Assert.Equal(2, p.DistanceTo(P(73, 2, 180)), 6));
+            Assert.All(corner, p => Assert.Equal(2, p.DistanceTo(P(73, 182)), 6));
         }
     }
 }

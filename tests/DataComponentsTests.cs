@@ -72,6 +72,14 @@ namespace BrireMex.Tests.DataComponents
             Assert.Equal(new[] { true, false, true }, Host.Branch<bool>(c, 0, 0));
             Assert.Equal(new[] { false, false, true }, Host.Branch<bool>(c, 0, 1));
             Assert.Equal(new[] { true, true, true }, Host.Branch<bool>(c, 0, 2));
+
+            // Character is optional: without it each gate is a minimum length.
+            var d = new TextDispatch();
+            Assert.True(d.Params.Input[1].Optional);
+            Host.Set(d, 0, "ABA", "BB");
+            Host.Set(d, 2, 3);
+            d.ComputeData();
+            Assert.Equal(new[] { true, false }, Host.Branch<bool>(d, 0, 0));
         }
 
         [Fact]

@@ -49,14 +49,18 @@ namespace BrireMex.Tests.DataComponents
             Host.Near(new Point3d(30, 0, 0), plane.Origin);
             Host.Near(new Point3d(1, 0, 0), Point3d.Origin + plane.XAxis);
 
-            // Rails sit 1.435 apart, moved in by (2.55 - 1.435) / 2 = 0.5575. Two blocks per rail (the
-            // 19.37 break splits them) give two curves each, not a growing copy per slab. Only counts
-            // and starts are checked: the split rule also fires inside a slab (reported for review).
+            // Rails sit 1.435 apart, moved in by (2.55 - 1.435) / 2 = 0.5575. The 0.08 gap joins the
+            // first two slabs in one curve, the 19.37 break starts a second one.
             Assert.Equal(new[] { "{0;0}", "{0;1}" }, Host.Paths(c, 4));
-            Assert.Equal(2, Host.Branch<Curve>(c, 4, 0, 0).Count);
+            var left = Host.Branch<Curve>(c, 4, 0, 0);
+            Assert.Equal(2, left.Count);
             Assert.Equal(2, Host.Branch<Curve>(c, 4, 0, 1).Count);
-            Host.Near(new Point3d(0, 0.7175, 0), Host.Branch<Curve>(c, 4, 0, 0)[0].PointAtStart);
+            Host.Near(new Point3d(0, 0.7175, 0), left[0].PointAtStart);
+            Host.Near(new Point3d(10.63, 0.7175, 0), left[0].PointAtEnd);
+            Host.Near(new Point3d(30, 0.7175, 0), left[1].PointAtStart);
+            Host.Near(new Point3d(36, 0.7175, 0), left[1].PointAtEnd);
             Host.Near(new Point3d(0, -0.7175, 0), Host.Branch<Curve>(c, 4, 0, 1)[0].PointAtStart);
+
         }
 
         [Fact]

@@ -157,8 +157,9 @@ public class ShieldSegmentsTests
     }
 
     [Fact]
-    public void ThicknessAndKeyJointChecksGiveErrors()
+    public void ThicknessKeyJointAndSegmentCountChecksGiveErrors()
     {
+        Assert.Contains(Host.Errors(Ring(segments: new object[] { new[] { "18", "18", "18" } })), e => e.Contains("＜20"));
         Assert.Contains(Host.Errors(Ring(basic: new object[] { null, null, 450 })), e => e.Contains("径向偏移值之和"));
         Assert.Contains(Host.Errors(Solve(new SegmentsData(), null, null, 60.0)), e => e.Contains("50°"));
         Assert.Empty(Host.Errors(Solve(new SegmentsData(), null, null, 45.0)));

@@ -143,6 +143,9 @@ namespace BrireMex.Tests.DataComponents
             Slab(d[1], 2, 15.04, 19.99, 0.06, 5.07, 4.95);
             Slab(d[2], 3, 25.06, 30.01, 5.07, 0.04, 4.95);
             Assert.Equal("里程12.000处为：过轨管线", d[0]["Mark"]);
+            // The section's start lies in slab 2's back gap and its end in slab 3's front gap.
+            Assert.Equal("里程20.020至里程25.020为：现浇段", d[1]["Mark"]);
+            Assert.Equal("里程20.020至里程25.020为：现浇段", d[2]["Mark"]);
             Assert.Equal(new[]
             {
                 "区间[10.0000 - 20.0200] | 板缝极值:[0.0600, 0.0600] | 调缝:0次 | 4.95m:2块",

@@ -40,7 +40,7 @@ namespace BrireMex.Tests.DataComponents
             Host.Set(c, 2, 1.0, 2.0);
             c.ComputeData();
 
-            Assert.Contains("三组数据数量必须一致", Host.Errors(c).Single());
+            Assert.Equal("Solution exception:三组数据数量必须一致（径向: 2 + 1 = 环向: 3 = 轴向: 2）", Host.Errors(c).Single());
             Assert.Empty(Host.All<object>(c, 0));
         }
 

@@ -30,6 +30,7 @@ namespace BrireMex.Data
 		{
 			pManager.AddTextParameter("Text", "T", "String as list to be dispatched.\n被筛选的字符串列表。", GH_ParamAccess.list);
 			pManager.AddTextParameter("Character", "C", "Character as Item to be checked.\n被检查的字符。", GH_ParamAccess.tree);
+			pManager[1].Optional = true;
 			pManager.AddIntegerParameter("Gate", "G", "The number of character in strings.Integer as Item.\n字符串中的字符数量。", GH_ParamAccess.tree);
 		}
 

@@ -448,10 +448,10 @@ namespace BrireMex.Data
 					var currPoint = points[i];
 					var dist = lastPoint.DistanceTo(currPoint);
 
-					// A gap larger than maxDist between neighbours starts a new curve, but only
-					// when the current block already has two points; a lone point is carried into
-					// the next block.
-					if (dist > maxDist && pointBlock.Count >= 2)
+					// The points come in start/end pairs, so only the step from a slab's end to the
+					// next slab's start (an even i) is a gap; one larger than maxDist starts a new
+					// curve.
+					if (i % 2 == 0 && dist > maxDist && pointBlock.Count >= 2)
 					{
 						// Degree 3 over the block's points; a two-point block gives a straight
 						// curve.

@@ -221,12 +221,11 @@ namespace BrireMex.Topo
             var ordered = nGroup.OrderBy(p =>
             {
                 c.ClosestPoint(p, out double t);
-                Plane plane = new Plane(c.PointAt(t), c.TangentAt(t));
-                return Math.Abs(plane.DistanceTo(p));
+                return t;
             }).ToList();
 
-            // Uses the upper middle point by distance from its own normal plane; the group is
-            // never empty because every group starts with one point.
+            // Uses the upper middle point along the curve; the group is never empty because
+            // every group starts with one point.
             return ordered[ordered.Count / 2];
         }
 

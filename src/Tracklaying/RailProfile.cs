@@ -133,9 +133,9 @@ namespace BrireMex.Tracklaying
                     profile.Transform(Transform.Rotation(theta, Vector3d.ZAxis, Point3d.Origin));
 
                     // 计算垂直偏移
-                    Point3d targetPoint = new Point3d(0, 0, heightValue * heightScale);
+                    Point3d targetPoint = new Point3d(0, heightValue * heightScale, 0);
                     Point3d basePoint = Plane.WorldXY.Origin;
-                    // The offset runs along world Z, out of the XY plane the profile lies in.
+                    // The offset runs along Y, the rail's height in the XY plane the profile lies in.
                     Vector3d zOffset = targetPoint - basePoint;
                     Transform translation = Transform.Translation(zOffset);
                     profile.Transform(translation);

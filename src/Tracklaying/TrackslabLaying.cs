@@ -182,7 +182,7 @@ namespace BrireMex.Tracklaying
                         if (i > 0) item.FrontGap = item.StartSTA - pathSlabs[i - 1].EndSTA;
                         if (i < pathSlabs.Count - 1) item.BackGap = pathSlabs[i + 1].StartSTA - item.EndSTA;
 
-                        string marks = GetMarks(item.StartSTA, item.EndSTA, item.BackGap, avoidances, brokens);
+                        string marks = GetMarks(item.StartSTA, item.EndSTA, item.FrontGap, item.BackGap, avoidances, brokens);
 
                         Dictionary<string, object> dictOut = new Dictionary<string, object> {
                             { "Index", i + 1 }, { "StartSTA", Math.Round(item.StartSTA, 4) }, { "EndSTA", Math.Round(item.EndSTA, 4) },
@@ -387,7 +387,7 @@ namespace BrireMex.Tracklaying
         }
 
         // 4.4 标记Mark匹配 (简化版Mark合并)
-        private string GetMarks(double startSTA, double endSTA, double backGap, List<Dictionary<string, object>> avoids, List<Broken> brokens)
+        private string GetMarks(double startSTA, double endSTA, double frontGap, double backGap, List<Dictionary<string, object>> avoids, List<Broken> brokens)
         {
             List<string> marks = new List<string>();
             double mid = (startSTA + endSTA) / 2.0;
@@ -402,9 +402,9 @@ namespace BrireMex.Tracklaying
                 // gap that follows it.
                 if (len < 0.001) { if (sta >= startSTA && sta <= endSTA + backGap / 2.0 + 0.001) { marks.Add(m); } }
                 else {
-                    // Type "00" avoidances are marked only on slabs whose end touches the
-                    // avoidance start, or whose start touches its end, within 0.001.
-                    if (type == "00") { if (Math.Abs(sta - len / 2.0 - endSTA) < 0.001 || Math.Abs(sta + len / 2.0 - startSTA) < 0.001) marks.Add(m); }
+                    // Type "00" avoidances are marked on the slab whose back gap holds the
+                    // avoidance start, and on the slab whose front gap holds its end, within 0.001.
+                    if (type == "00") { if ((sta - len / 2.0 >= endSTA - 0.001 && sta - len / 2.0 <= endSTA + backGap + 0.001) || (sta + len / 2.0 >= startSTA - frontGap - 0.001 && sta + len / 2.0 <= startSTA + 0.001)) marks.Add(m); }
                     else { if (mid >= sta - len / 2.0 && mid <= sta + len / 2.0) marks.Add(m); }
                 }
             }

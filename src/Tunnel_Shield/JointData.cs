@@ -91,7 +91,7 @@ namespace BrireMex.Tunnel_Shield
 
                 // Check the validity of the lengths of the lists
                 if (radialList.Count != circList.Count || radialList.Count != axialList.Count)
-                    throw new ArgumentException($"三组数据数量必须一致（径向: {radialList.Count} + 1 = 环向: {circList.Count} = 轴向: {axialList.Count}）");
+                    throw new ArgumentException($"三组数据数量必须一致（径向: {radialOffsets.Count} + 1 = 环向: {circList.Count} = 轴向: {axialList.Count}）");
 
                 // Directly set the private fields
                 var radialField = typeof(Joint).GetField("_radialOffset", BindingFlags.NonPublic | BindingFlags.Instance);

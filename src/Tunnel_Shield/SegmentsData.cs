@@ -97,7 +97,7 @@ namespace BrireMex.Tunnel_Shield
 
         public static void TestData(List<double> degreeList)
         {
-            if (degreeList.Count < 3 || degreeList.Count > 20)
+            if (degreeList.Count < 3 || degreeList.Count >= 20)
             {
                 throw new ArgumentException("Segments should ≥3 and ＜20!\n管片数量应≥3且＜20！");
             }

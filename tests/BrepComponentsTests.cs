@@ -126,6 +126,10 @@ namespace BrireMex.Tests.BrepComponents
         {
             var doc = RhinoDoc.ActiveDoc;
             var block = doc.InstanceDefinitions[doc.InstanceDefinitions.Add("mark", "", new Point3d(1, 1, 0), new GeometryBase[] { new Point(new Point3d(2, 1, 0)) })];
+            // A block nested in a block: the inner definition's point moves by both transforms.
+            var inner = doc.InstanceDefinitions[doc.InstanceDefinitions.Add("inner", "", Point3d.Origin, new GeometryBase[] { new Point(new Point3d(1, 1, 0)) })];
+            var outer = doc.InstanceDefinitions[doc.InstanceDefinitions.Add("outer", "", Point3d.Origin,
+                new GeometryBase[] { new InstanceReferenceGeometry(inner.Id, Transform.Translation(new Vector3d(10, 0, 0))) })];
             var c = new AdjustPointsElevation();
             Host.Set(c, 0,
                 new Point3d(1, 1, 50),
@@ -133,18 +137,20 @@ namespace BrireMex.Tests.BrepComponents
                 new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(4, 2, 0) }),
                 Box(96, -2, 0, 2, 2, 2),
                 Hatch.Create(Polygon(new Point3d(0, 4, 0), new Point3d(2, 4, 0), new Point3d(2, 6, 0)), 0, 0, 1, 0.001)[0],
-                new InstanceReferenceGeometry(block.Id, Transform.Translation(new Vector3d(90, 0, 0))));
-            Host.Set(c, 1, Text("10", 0, 0), Text("abc", 1, 1), Text("20.5", 100, 0));
+                new InstanceReferenceGeometry(block.Id, Transform.Translation(new Vector3d(90, 0, 0))),
+                new InstanceReferenceGeometry(outer.Id, Transform.Translation(new Vector3d(0, 5, 0))));
+            Host.Set(c, 1, Text("10", 0, 0), Text("abc", 1, 1), Text("20.5", 100, 0), Text("7", 11, 7));
             c.ComputeData();
             Assert.Empty(Host.Errors(c));
             var points = Host.Branch<Point3d>(c, 0, 0);
-            Assert.Equal(6, points.Count);
+            Assert.Equal(7, points.Count);
             Host.Near(new Point3d(1, 1, 10), points[0]);
             Host.Near(new Point3d(100, 1, 20.5), points[1]);
             Host.Near(new Point3d(2, 1, 10), points[2]);
             Host.Near(new Point3d(97, -1, 20.5), points[3]);
             Host.Near(new Point3d(1, 5, 10), points[4]);
             Host.Near(new Point3d(91, 0, 20.5), points[5]);
+            Host.Near(new Point3d(11, 6, 7), points[6]);
         }
 
         [Fact]

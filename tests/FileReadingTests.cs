@@ -1,5 +1,5 @@
 // The file readers TracklayingData and ExcelToAxis on tests/data: tracklaying.xlsx (sheets "slabs",
-// "noZSTA", "axis"), axis.csv and no_z.csv.
+// "noZSTA", "axis"), blank_rows.xlsx (one slab, then two blank rows), axis.csv and no_z.csv.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,6 +61,14 @@ namespace BrireMex.Tests.DataComponents
             Host.Near(new Point3d(36, 0.7175, 0), left[1].PointAtEnd);
             Host.Near(new Point3d(0, -0.7175, 0), Host.Branch<Curve>(c, 4, 0, 1)[0].PointAtStart);
 
+            // One slab followed by two blank rows reads as that one slab.
+            c.Params.Input[0].AddVolatileData(new GH_Path(0), 0, Host.Data("blank_rows.xlsx"));
+            c.ComputeData();
+            Assert.Empty(Host.Errors(c));
+            Assert.Equal(4, Host.Branch<Point3d>(c, 0, 0, 0).Count);
+            Assert.Equal(new[] { 0, 5.6 }, Host.All<double>(c, 1));
+            Assert.Single(Host.All<Plane>(c, 2));
+            Assert.Equal(new[] { "5.6" }, Host.All<string>(c, 3));
         }
 
         [Fact]

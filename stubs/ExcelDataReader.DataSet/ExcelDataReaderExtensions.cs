@@ -45,6 +45,8 @@ namespace ExcelDataReader
                 for (int i = 0; i < row.Length; i++) row[i] = reader.GetValue(i);
                 rows.Add(row);
             }
+            // Blank rows count only when a row with data follows them.
+            while (rows.Count > 0 && rows[rows.Count - 1].All(value => value == null)) rows.RemoveAt(rows.Count - 1);
 
             var table = new DataTable(reader.Name);
             int columnCount = rows.Count == 0 ? 0 : rows.Max(row => row.Length);

@@ -1,8 +1,7 @@
 // Part of the stand-in for RhinoCommon (Rhino's geometry SDK) written for this project; it is not
 // the real library. GeometryBase's members are virtual and throw NotImplementedException where a
 // subclass does not override them (Curve, Mesh, Brep, Surface, Point and Hatch override the ones
-// their callers use). InstanceReferenceGeometry is a plain data holder: its Transform and
-// Duplicate throw.
+// their callers use).
 using System;
 using Rhino.Runtime;
 
@@ -71,6 +70,15 @@ namespace Rhino.Geometry
         }
 
         public Guid ParentIdefId { get; }
-        public Transform Xform { get; }
+        public Transform Xform { get; private set; }
+
+        // The given transform is applied after the instance's own.
+        public override bool Transform(Transform xform)
+        {
+            Xform = xform * Xform;
+            return true;
+        }
+
+        public override GeometryBase Duplicate() => new InstanceReferenceGeometry(ParentIdefId, Xform);
     }
 }

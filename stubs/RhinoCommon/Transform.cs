@@ -90,6 +90,20 @@ namespace Rhino.Geometry
             return new Transform(r, t);
         }
 
+        // a * b applies b first, then a. Every transform here is affine, so the product is read off
+        // where the two together take the origin and the unit points.
+        public static Transform operator *(Transform a, Transform b)
+        {
+            Point3d Apply(Point3d point) => a.TransformPoint(b.TransformPoint(point));
+            var origin = Apply(Point3d.Origin);
+            Vector3d[] columns = { Apply(new Point3d(1, 0, 0)) - origin, Apply(new Point3d(0, 1, 0)) - origin, Apply(new Point3d(0, 0, 1)) - origin };
+            var r = new double[3, 3];
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    r[i, j] = Component(columns[j], i);
+            return new Transform(r, origin - Point3d.Origin);
+        }
+
         private static double Component(Vector3d vector, int index) => index == 0 ? vector.X : index == 1 ? vector.Y : vector.Z;
 
         internal Point3d TransformPoint(Point3d point)

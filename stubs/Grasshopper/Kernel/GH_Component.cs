@@ -52,12 +52,16 @@ namespace Grasshopper.Kernel
             messages.Where(message => message.Level == level).Select(message => message.Text).ToList();
 
         /// <summary>Collects the inputs, solves once and keeps the outputs, as Grasshopper does when
-        /// the component expires; an exception thrown by SolveInstance becomes an Error message.</summary>
+        /// the component expires; a required input with no data gives a Warning and skips the solve,
+        /// and an exception thrown by SolveInstance becomes an Error message.</summary>
         public void ComputeData()
         {
             messages.Clear();
             foreach (IGH_HostedParam input in Params.Input) input.CollectData();
             foreach (IGH_HostedParam output in Params.Output) output.ClearData();
+            foreach (var input in Params.Input.Where(input => !input.Optional && !input.VolatileData.AllData(false).Any()))
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input parameter " + input.NickName + " failed to collect data");
+            if (RuntimeMessages(GH_RuntimeMessageLevel.Warning).Count > 0) return;
             try
             {
                 SolveInstance(new GH_DataAccess(this));

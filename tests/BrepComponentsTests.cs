@@ -1,6 +1,7 @@
 // Brep, text and document jobs solved through ComputeData: autoLayout, SplitSrf and
 // AdjustPointsElevation (Host, the test host, is in DataComponentsTests.cs).
 using System;
+using System.Globalization;
 using System.Linq;
 using BrireMex.Layout;
 using BrireMex.Terrain;
@@ -140,7 +141,10 @@ namespace BrireMex.Tests.BrepComponents
                 new InstanceReferenceGeometry(block.Id, Transform.Translation(new Vector3d(90, 0, 0))),
                 new InstanceReferenceGeometry(outer.Id, Transform.Translation(new Vector3d(0, 5, 0))));
             Host.Set(c, 1, Text("10", 0, 0), Text("abc", 1, 1), Text("20.5", 100, 0), Text("7", 11, 7));
-            c.ComputeData();
+            // Labels keep their decimal point on a machine whose locale writes a decimal comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { c.ComputeData(); } finally { CultureInfo.CurrentCulture = culture; }
             Assert.Empty(Host.Errors(c));
             var points = Host.Branch<Point3d>(c, 0, 0);
             Assert.Equal(7, points.Count);

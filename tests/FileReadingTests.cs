@@ -94,8 +94,9 @@ namespace BrireMex.Tests.DataComponents
 
         static readonly Point3d[] AxisPoints = { new Point3d(1250, 2000, 500), new Point3d(2500, 2000, 750), new Point3d(3750, 2500, 1000) };
 
-        // The header is found below a title line; metres become millimetres; rows that are short,
-        // blank or not numeric are skipped.
+        // The header is found below a title line; a column before X whose name holds a letter inside
+        // a word (Index, type) is not taken as an axis; metres become millimetres; rows that are
+        // short, blank or not numeric are skipped.
         [Theory]
         [InlineData("tracklaying.xlsx  ", 2, null)]   // sheet "axis"; stray spaces in the path are trimmed
         [InlineData("axis.csv", 1, "Worksheet index ignored for CSV files.")]

@@ -60,8 +60,8 @@ namespace BrireMex.Tests.DataComponents
 
             Assert.Empty(Host.Errors(c));
             var parts = Host.All<Parts>(c, 0).Single();
-            Assert.Equal(new object[] { 20, 9.0, 23.0, 50.0, 9.0 },
-                new object[] { parts.Count, parts.StartDegree, parts.InnerRadiusOfGasket, parts.OutterRadiusOfGasket, parts.ThicknessOfGasket });
+            Assert.Equal(new object[] { 20, 9.0, 23.0, 50.0, 9.0, 5.0 },
+                new object[] { parts.Count, parts.StartDegree, parts.InnerRadiusOfGasket, parts.OutterRadiusOfGasket, parts.ThicknessOfGasket, parts.FilletOfGasket });
             // Index 0 is the identity; the holes sit at 9°, 27°, ... 351°.
             Assert.Equal(21, parts.BoltHoleDegrees.Count);
             foreach (var (index, degrees) in new[] { (0, 0.0), (2, 27.0), (20, 351.0) })

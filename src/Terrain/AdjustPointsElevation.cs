@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
@@ -54,9 +55,10 @@ namespace BrireMex.Terrain
                     te = to.TextGeometry;
                 if (te != null)
                 {
-                    // Only text that parses fully as a number is kept; labels with units or other
-                    // text are skipped without a message.
-                    if (double.TryParse(te.PlainText, out double val))
+                    // Only text that parses fully as a number, with a decimal point whatever the
+                    // machine's locale, is kept; labels with units or other text are skipped
+                    // without a message.
+                    if (double.TryParse(te.PlainText, NumberStyles.Float, CultureInfo.InvariantCulture, out double val))
                     {
                         // The label's plane origin is its insertion point, which is the position
                         // used for the nearest-label search.

@@ -142,10 +142,9 @@ namespace BrireMex.Topo
             }
             public int GetHashCode(Point3d obj)
             {
-                // Rounding to six decimals gives close points the same hash in most cases, but two
-                // points within tolerance that round to different values can hash apart and then
-                // not match.
-                return Math.Round(obj.X, 6).GetHashCode() ^ Math.Round(obj.Y, 6).GetHashCode() ^ Math.Round(obj.Z, 6).GetHashCode();
+                // Points within tolerance must hash alike, and no rounding can promise that near a
+                // rounding boundary, so every point shares one hash and Equals decides.
+                return 0;
             }
         }
     }

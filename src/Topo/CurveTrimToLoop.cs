@@ -95,11 +95,14 @@ namespace BrireMex.Topo
                             {
                                 // An overlap cuts each curve at both ends of its overlapping
                                 // range, so the shared stretch becomes its own segment on each
-                                // curve.
-                                cutPoints[i].Add(new CutPoint(ev.OverlapA.Min, crvs[i].PointAt(ev.OverlapA.Min)));
-                                cutPoints[i].Add(new CutPoint(ev.OverlapA.Max, crvs[i].PointAt(ev.OverlapA.Max)));
-                                cutPoints[j].Add(new CutPoint(ev.OverlapB.Min, crvs[j].PointAt(ev.OverlapB.Min)));
-                                cutPoints[j].Add(new CutPoint(ev.OverlapB.Max, crvs[j].PointAt(ev.OverlapB.Max)));
+                                // curve; each pair of matching ends (OverlapB.T0 lies across from
+                                // OverlapA.T0) is snapped to its midpoint, as a crossing is.
+                                var start = (crvs[i].PointAt(ev.OverlapA.T0) + crvs[j].PointAt(ev.OverlapB.T0)) / 2.0;
+                                var end = (crvs[i].PointAt(ev.OverlapA.T1) + crvs[j].PointAt(ev.OverlapB.T1)) / 2.0;
+                                cutPoints[i].Add(new CutPoint(ev.OverlapA.T0, start));
+                                cutPoints[i].Add(new CutPoint(ev.OverlapA.T1, end));
+                                cutPoints[j].Add(new CutPoint(ev.OverlapB.T0, start));
+                                cutPoints[j].Add(new CutPoint(ev.OverlapB.T1, end));
                             }
                         }
                     }

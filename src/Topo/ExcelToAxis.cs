@@ -6,6 +6,7 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Rhino.FileIO;
 using ExcelDataReader;
 using Grasshopper.Kernel.Types;
@@ -244,7 +245,8 @@ namespace BrireMex.Topo
 
         /// <summary>
         /// Each cell fills at most one axis, checking X first. A header like "xy" is taken as X,
-        /// and Y is then searched for in later columns.
+        /// and Y is then searched for in later columns. A letter counts only where no other letter
+        /// stands before it, so "X (m)" or "x坐标" names an axis and "index" or "type" does not.
         /// </summary>
         private void FindXYZColumnsFromRow(DataRow row, out int xCol, out int yCol, out int zCol)
         {
@@ -253,9 +255,9 @@ namespace BrireMex.Topo
             foreach (DataColumn col in row.Table.Columns)
             {
                 string header = row[col].ToString().ToLower();
-                if (xCol == -1 && header.Contains("x")) xCol = col.Ordinal;
-                else if (yCol == -1 && header.Contains("y")) yCol = col.Ordinal;
-                else if (zCol == -1 && header.Contains("z")) zCol = col.Ordinal;
+                if (xCol == -1 && Regex.IsMatch(header, "(?<![a-z])x")) xCol = col.Ordinal;
+                else if (yCol == -1 && Regex.IsMatch(header, "(?<![a-z])y")) yCol = col.Ordinal;
+                else if (zCol == -1 && Regex.IsMatch(header, "(?<![a-z])z")) zCol = col.Ordinal;
             }
             ValidateColumns(xCol, yCol, zCol);
         }
@@ -267,9 +269,9 @@ namespace BrireMex.Topo
             for (int i = 0; i < headers.Length; i++)
             {
                 string header = headers[i].Trim().ToLower();
-                if (xCol == -1 && header.Contains("x")) xCol = i;
-                else if (yCol == -1 && header.Contains("y")) yCol = i;
-                else if (zCol == -1 && header.Contains("z")) zCol = i;
+                if (xCol == -1 && Regex.IsMatch(header, "(?<![a-z])x")) xCol = i;
+                else if (yCol == -1 && Regex.IsMatch(header, "(?<![a-z])y")) yCol = i;
+                else if (zCol == -1 && Regex.IsMatch(header, "(?<![a-z])z")) zCol = i;
             }
             ValidateColumns(xCol, yCol, zCol);
         }

@@ -95,6 +95,8 @@ namespace BrireMex.Tracklaying
             HashSet<GH_Path> mergedPaths = (heightTree.Paths.Count <= inclinationTree.Paths.Count)
                 ? new HashSet<GH_Path>(inclinationTree.Paths)
                 : new HashSet<GH_Path>(heightTree.Paths);
+            // Paths that only the other input has follow them.
+            mergedPaths.UnionWith(heightTree.Paths.Concat(inclinationTree.Paths));
 
             var outputTree = new GH_Structure<GH_Curve>();
 

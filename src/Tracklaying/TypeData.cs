@@ -52,9 +52,10 @@ namespace BrireMex.Tracklaying
                 // dropped.
                 for (int i = 0; i < typeBranch.Count; i++)
                 {
-                    string typeCode = ((GH_String)typeBranch[i]).Value;
-                    double length = i < lengthBranch.Count ? ((GH_Number)lengthBranch[i]).Value : 0.0;
-                    Rhino.Geometry.Interval range = i < rangeBranch.Count ? ((GH_Interval)rangeBranch[i]).Value : new Rhino.Geometry.Interval(0, 0);
+                    // A null item reads as an empty code, a length of 0 or a range of [0,0].
+                    string typeCode = ((GH_String)typeBranch[i])?.Value ?? "";
+                    double length = i < lengthBranch.Count ? ((GH_Number)lengthBranch[i])?.Value ?? 0.0 : 0.0;
+                    Rhino.Geometry.Interval range = i < rangeBranch.Count ? ((GH_Interval)rangeBranch[i])?.Value ?? new Rhino.Geometry.Interval(0, 0) : new Rhino.Geometry.Interval(0, 0);
 
                     var typeDict = TypeDataFactory.Create(typeCode, length, range);
                     TypeDictionary.Append(new GH_ObjectWrapper(typeDict), path);

@@ -45,7 +45,7 @@ namespace BrireMex.Tunnel_Shield
             DA.GetData(3, ref fillet);
             // The range checks in the factory throw ArgumentException. Any input out of range
             // fails the whole solve.
-            Parts result = PartsData.PartsFactory.Create(count, interval, thickness);
+            Parts result = PartsData.PartsFactory.Create(count, interval, thickness, fillet);
             PrintAll printAll = new PrintAll();
             string info = printAll.PrintProperties(result);
             DA.SetData(0, result);
@@ -62,7 +62,7 @@ namespace BrireMex.Tunnel_Shield
         /// </summary>
         private static class PartsFactory
         {
-            public static Parts Create(int count, Interval radius, double thickness)
+            public static Parts Create(int count, Interval radius, double thickness, double fillet)
             {
                 var parts = new Parts();
                 var basic = new Basic();
@@ -70,6 +70,7 @@ namespace BrireMex.Tunnel_Shield
                 SetCount(basic, parts, count);
                 SetRadius(parts, radius);
                 SetThickness(parts, thickness);
+                SetFillet(parts, fillet);
 
                 return parts;
             }
@@ -127,6 +128,11 @@ namespace BrireMex.Tunnel_Shield
                 var thickProperty = typeof(Parts).GetProperty("ThicknessOfGasket");
                 thickProperty?.SetValue(parts, thickness);
             }
+            private static void SetFillet(Parts parts, double fillet)
+            {
+                var filletProperty = typeof(Parts).GetProperty("FilletOfGasket");
+                filletProperty?.SetValue(parts, fillet);
+            }
             private static void ValidateCountInput(int count)
             {
                 // The lower bound of 3 also keeps the pitch division from dividing by zero.
@@ -156,6 +162,7 @@ namespace BrireMex.Tunnel_Shield
         public double InnerRadiusOfGasket { get; private set; }
         public double OutterRadiusOfGasket { get; private set; }
         public double ThicknessOfGasket { get; private set; }
+        public double FilletOfGasket { get; private set; }
         public IReadOnlyList<Transform> BoltHoleDegrees => _boltHoleDegrees.AsReadOnly();
         private List<Transform> _boltHoleDegrees = new List<Transform>();
         internal Parts() { }

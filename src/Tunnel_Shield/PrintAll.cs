@@ -172,10 +172,11 @@ namespace BrireMex.Tunnel_Shield
             // 添加数据行
             foreach (var dict in dictList.Where(d => d != null))
             {
-                // Missing keys and null values both become empty cells; values are not quoted, so
-                // a value containing a comma or newline shifts the columns.
+                // Missing keys and null values both become empty cells; a value containing a
+                // comma, quote or line break is quoted, with its quotes doubled.
                 var values = headers.Select(key =>
-                    dict.ContainsKey(key) ? dict[key]?.ToString() ?? "" : "");
+                    dict.ContainsKey(key) ? dict[key]?.ToString() ?? "" : "")
+                    .Select(v => v.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0 ? $"\"{v.Replace("\"", "\"\"")}\"" : v);
                 sb.AppendLine(string.Join(",", values));
             }
 

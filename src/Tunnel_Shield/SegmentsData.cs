@@ -286,7 +286,8 @@ namespace BrireMex.Tunnel_Shield
                     // Example with {36, 54}: (360 − 36 − 108) / 54 = 4, which gives 36, 54, 54,
                     // 54, 54, 54, 54.
                     var newDegrees = new List<double> { K, B };
-                    newDegrees.AddRange(Enumerable.Repeat(D, P));
+                    // A negative P (the blocks already pass 360) adds none; the sum check rejects it.
+                    newDegrees.AddRange(Enumerable.Repeat(D, Math.Max(P, 0)));
                     newDegrees.Add(B);
 
                     // The caller's list is modified in place, so SetDegrees sees the expanded

@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Rhino.FileIO;
 using ExcelDataReader;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Data;
@@ -48,20 +47,17 @@ namespace BrireMex.Topo
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // A FileReference built from an empty path is only used to seed filePath; the value
-            // from input 0 replaces it before any file access.
-            FileReference filePathInput = FileReference.CreateFromFullPath(string.Empty);
-            string filePath = filePathInput.FullPath;
-            int workbookIndex = 0;
+            string filePath = string.Empty;
+            int worksheetIndex = 0;
 
             if (!DA.GetData(0, ref filePath)) return;
-            DA.GetData(1, ref workbookIndex);
+            DA.GetData(1, ref worksheetIndex);
 
             // A path that fails is tried once more with surrounding whitespace stripped, so pasted
             // paths with stray spaces still resolve.
             if (!File.Exists(filePath))
             {
-                filePath = filePath?.TrimStart(' ').TrimEnd(' ').TrimStart().TrimEnd();
+                filePath = filePath?.Trim();
                 
                 if (!File.Exists(filePath))
                 {
@@ -81,10 +77,10 @@ namespace BrireMex.Topo
                 {
                     case ".xls":
                     case ".xlsx":
-                        ReadExcelWithDynamicHeader(filePath, points, workbookIndex);
+                        ReadExcelWithDynamicHeader(filePath, points, worksheetIndex);
                         break;
                     case ".csv":
-                        if (workbookIndex != 0)
+                        if (worksheetIndex != 0)
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "Worksheet index ignored for CSV files.");
                         ReadCsvWithDynamicHeader(filePath, points);
                         break;
@@ -116,7 +112,7 @@ namespace BrireMex.Topo
         /// The header row is located by content rather than assumed to be row 0, so title or note
         /// rows above it are skipped.
         /// </summary>
-        private void ReadExcelWithDynamicHeader(string path, List<Point3d> points, int workbookIndex)
+        private void ReadExcelWithDynamicHeader(string path, List<Point3d> points, int worksheetIndex)
         {
             // Registers the code-page encodings ExcelDataReader needs on .NET, as TracklayingData does.
             System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
@@ -140,10 +136,10 @@ namespace BrireMex.Topo
 
                 // A negative or too-large index is reported with the valid range; for example, 3
                 // sheets gives "0-2".
-                if (workbookIndex < 0 || workbookIndex >= dataSet.Tables.Count)
+                if (worksheetIndex < 0 || worksheetIndex >= dataSet.Tables.Count)
                     throw new Exception($"Invalid workbook index. Valid range: 0-{dataSet.Tables.Count - 1}");
 
-                var table = dataSet.Tables[workbookIndex];
+                var table = dataSet.Tables[worksheetIndex];
                 int headerRowIndex = FindExcelHeaderRow(table);
                 if (headerRowIndex == -1)
                     throw new Exception("No valid header row containing X/Y/Z columns found.");

@@ -347,19 +347,19 @@ namespace BrireMex.Data
 			planesTree.Add(plane, path);
 
 			// 计算轨道板长度并匹配类型
-			var tlFdtn = Math.Abs(endData.zsta - startData.zsta);
-			var typeName = FindClosestType(tlFdtn, inputTypes);
+			var slabLength = Math.Abs(endData.zsta - startData.zsta);
+			var typeName = FindClosestType(slabLength, inputTypes);
 
 			// 添加类型到类型数据树
 			typesTree.Add(typeName, path);
 
 			// Each corner is moved inward along its edge by half the excess over 1.435. Example: a
 			// 2.55 edge gives an offset of 0.5575 per side.
-			var rail = 1.435;
-			var tl1 = Math.Round(yxPt.DistanceTo(zxPt), 3);
-			var tl2 = Math.Round(yx2Pt.DistanceTo(zx2Pt), 3);
-			var offset1 = (tl1 - rail) / 2;
-			var offset2 = (tl2 - rail) / 2;
+			var gauge = 1.435;
+			var startWidth = Math.Round(yxPt.DistanceTo(zxPt), 3);
+			var endWidth = Math.Round(yx2Pt.DistanceTo(zx2Pt), 3);
+			var offset1 = (startWidth - gauge) / 2;
+			var offset2 = (endWidth - gauge) / 2;
 
 			var zxDir = zxPt - yxPt;
 			var zx2Dir = zx2Pt - yx2Pt;
@@ -455,8 +455,7 @@ namespace BrireMex.Data
 					{
 						// Degree 3 over the block's points; a two-point block gives a straight
 						// curve.
-						var p1 = Curve.CreateInterpolatedCurve(pointBlock, 3, CurveKnotStyle.Uniform);
-						axisTree.Add(p1, path);
+						axisTree.Add(Curve.CreateInterpolatedCurve(pointBlock, 3, CurveKnotStyle.Uniform), path);
 						// 清空当前段
 						pointBlock.Clear();
 					}
@@ -467,8 +466,7 @@ namespace BrireMex.Data
 				// 在循环外处理剩余点并添加到树中
 				if (pointBlock.Count >= 2)
 				{
-					var p2 = Curve.CreateInterpolatedCurve(pointBlock, 3, CurveKnotStyle.Uniform);
-					axisTree.Add(p2, path);
+					axisTree.Add(Curve.CreateInterpolatedCurve(pointBlock, 3, CurveKnotStyle.Uniform), path);
 				}
 			}
 		}

@@ -81,11 +81,11 @@ namespace BrireMex.Terrain
                 var xInt = nodeBox.X;
                 var yInt = nodeBox.Y;
                 // 缩小边界
-                double MINUS = 2;
-                double xMin = xInt.Min + MINUS;
-                double xMax = xInt.Max - MINUS;
-                double yMin = yInt.Min + MINUS;
-                double yMax = yInt.Max - MINUS;
+                double margin = 2;
+                double xMin = xInt.Min + margin;
+                double xMax = xInt.Max - margin;
+                double yMin = yInt.Min + margin;
+                double yMax = yInt.Max - margin;
 
                 // 防止反转保护
                 if (xMin >= xMax)
@@ -174,9 +174,9 @@ namespace BrireMex.Terrain
                         originalMesh.ClosestPoint(pt, out Point3d closestPt, out var _, double.MaxValue);
                         // On a miss, the sample keeps its own plane X and Y and takes only the
                         // plane-space height of the nearest mesh point, so the grid stays regular.
-                        var v1 = basePlane.RemapToPlaneSpace(closestPt, out var v1R);
-                        var v2 = basePlane.RemapToPlaneSpace(pt, out var v2R);
-                        projectPts[idx] = basePlane.PointAt(v2R.X, v2R.Y, v1R.Z);
+                        basePlane.RemapToPlaneSpace(closestPt, out var closestLocal);
+                        basePlane.RemapToPlaneSpace(pt, out var sampleLocal);
+                        projectPts[idx] = basePlane.PointAt(sampleLocal.X, sampleLocal.Y, closestLocal.Z);
                     }
                 });
 

@@ -45,13 +45,13 @@ namespace BrireMex.Terrain
             List<double> textValues = new List<double>();
             // Labels from every branch go into one pool, so a point may take its height from a
             // label stored under any path.
-            foreach (var structBranch in textTree.AllData(true))
+            foreach (var textGoo in textTree.AllData(true))
             {
-                if (structBranch == null) continue;
+                if (textGoo == null) continue;
                 TextEntity te = null;
-                if (structBranch.CastTo(out TextEntity t))
+                if (textGoo.CastTo(out TextEntity t))
                     te = t;
-                else if (structBranch.CastTo(out TextObject to))
+                else if (textGoo.CastTo(out TextObject to))
                     te = to.TextGeometry;
                 if (te != null)
                 {

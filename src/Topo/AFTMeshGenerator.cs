@@ -57,7 +57,7 @@ namespace BrireMex.Topo
             // Duplicates are culled first so no two nodes share a location, which would otherwise
             // give zero-area candidates and duplicate mesh vertices.
             var cleanPts = Point3d.CullDuplicates(pts, tol).ToList();
-            List<Point3d> boundaryPts = new List<Point3d>();
+            List<Point3d> internalPts = new List<Point3d>();
             List<Tuple<double, Point3d>> curveProjections = new List<Tuple<double, Point3d>>();
 
             // 筛选出在曲线上的点 (边界点)
@@ -78,7 +78,7 @@ namespace BrireMex.Topo
                         // 如果点不在曲线上，判断是否在曲线内部，不在内部的点直接忽略
                         if (boundaryCurve.Contains(pt, plane, tol) == PointContainment.Inside)
                         {
-                            boundaryPts.Add(pt);
+                            internalPts.Add(pt);
                         }
                     }
                 }
@@ -107,7 +107,7 @@ namespace BrireMex.Topo
             }
 
             // 2. 执行核心AFT拓扑映射与约束生成
-            Mesh resultMesh = GenerateAFTMesh(sortedBoundaryPts, boundaryPts, plane);
+            Mesh resultMesh = GenerateAFTMesh(sortedBoundaryPts, internalPts, plane);
 
             if (resultMesh != null && resultMesh.IsValid)
             {

@@ -219,16 +219,16 @@ namespace BrireMex.Topo
                 if (startNodes[edgeIdx] == endNodes[edgeIdx]) continue;
                 validEdges[edgeIdx] = false;
 
-                int otherNode = startNodes[edgeIdx];
-                int otherN = endNodes[edgeIdx];
+                int startNode = startNodes[edgeIdx];
+                int endNode = endNodes[edgeIdx];
 
-                adj[otherNode].Remove(edgeIdx);
-                adj[otherN].Remove(edgeIdx);
+                adj[startNode].Remove(edgeIdx);
+                adj[endNode].Remove(edgeIdx);
 
                 // Removing a segment can leave its other end dangling, so pruning continues inward
                 // until only nodes of degree two or more remain.
-                if (adj[otherNode].Count == 1) queue.Enqueue(otherNode);
-                if (adj[otherN].Count == 1) queue.Enqueue(otherN);
+                if (adj[startNode].Count == 1) queue.Enqueue(startNode);
+                if (adj[endNode].Count == 1) queue.Enqueue(endNode);
             }
 
             var finalSegs = new List<Curve>();

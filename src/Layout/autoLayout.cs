@@ -42,8 +42,8 @@ namespace BrireMex.Layout
             List<Brep> breps = new List<Brep>();
             if (!DA.GetDataList(0, breps)) return;
 
-            Plane origin = Plane.WorldXY;
-            DA.GetData(1, ref origin);
+            Plane basePlane = Plane.WorldXY;
+            DA.GetData(1, ref basePlane);
 
             List<string> labels = new List<string>();
             DA.GetDataList(2, labels);
@@ -146,9 +146,9 @@ namespace BrireMex.Layout
                 int r = i / cols;
                 int c = i % cols;
 
-                Vector3d originOffset = (origin.XAxis * (c * gap)) + (origin.YAxis * (r * gap));
+                Vector3d originOffset = (basePlane.XAxis * (c * gap)) + (basePlane.YAxis * (r * gap));
 
-                Plane alignedPlane = new Plane(origin);
+                Plane alignedPlane = new Plane(basePlane);
                 alignedPlane.Translate(originOffset);
 
                 // --- 文本定位 ---

@@ -96,7 +96,7 @@ namespace BrireMex.Data
 							 select countBranch.Count == 0 ? true // 如果计数分支为空，返回 true
 							 : charBranch.Zip(countBranch, (charStr, req) =>
 								 string.IsNullOrEmpty(charStr) ? str.Length >= req : str.Count(c => c == charStr[0]) >= req)
-										   .All(result => result);
+										   .All(passed => passed);
 
 
 				// 将结果添加到 finalResult 的当前路径

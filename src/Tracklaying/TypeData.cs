@@ -30,23 +30,23 @@ namespace BrireMex.Tracklaying
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            GH_Structure<GH_String> typeStr;
-            GH_Structure<GH_Number> lengthStr;
-            GH_Structure<GH_Interval> rangeStr;
-            if (!DA.GetDataTree(0, out typeStr)) return;
-            if (!DA.GetDataTree(1, out lengthStr)) return;
-            if (!DA.GetDataTree(2, out rangeStr)) return;
-            var TypeDictionary = new GH_Structure<GH_ObjectWrapper>();
-            var TestDictionary = new GH_Structure<GH_String>();
+            GH_Structure<GH_String> typeTree;
+            GH_Structure<GH_Number> lengthTree;
+            GH_Structure<GH_Interval> rangeTree;
+            if (!DA.GetDataTree(0, out typeTree)) return;
+            if (!DA.GetDataTree(1, out lengthTree)) return;
+            if (!DA.GetDataTree(2, out rangeTree)) return;
+            var typeDataTree = new GH_Structure<GH_ObjectWrapper>();
+            var testTree = new GH_Structure<GH_String>();
             // Paths come from the Type tree only, so Length and RangeOfGap paths absent there
             // produce nothing.
-            foreach (var path in typeStr.Paths)
+            foreach (var path in typeTree.Paths)
             {
-                var typeBranch = typeStr.get_Branch(path);
+                var typeBranch = typeTree.get_Branch(path);
                 // A branch missing from Length or RangeOfGap is read as empty, so every item on
                 // that path falls back to 0 and [0,0] instead of failing.
-                var lengthBranch = lengthStr.PathExists(path) ? lengthStr.get_Branch(path) : new List<GH_Number>();
-                var rangeBranch = rangeStr.PathExists(path) ? rangeStr.get_Branch(path) : new List<GH_Interval>();
+                var lengthBranch = lengthTree.PathExists(path) ? lengthTree.get_Branch(path) : new List<GH_Number>();
+                var rangeBranch = rangeTree.PathExists(path) ? rangeTree.get_Branch(path) : new List<GH_Interval>();
 
                 // Output count per path follows the Type branch; surplus lengths or ranges are
                 // dropped.
@@ -58,12 +58,12 @@ namespace BrireMex.Tracklaying
                     Rhino.Geometry.Interval range = i < rangeBranch.Count ? ((GH_Interval)rangeBranch[i])?.Value ?? new Rhino.Geometry.Interval(0, 0) : new Rhino.Geometry.Interval(0, 0);
 
                     var typeDict = TypeDataFactory.Create(typeCode, length, range);
-                    TypeDictionary.Append(new GH_ObjectWrapper(typeDict), path);
-                    TestDictionary.Append(new GH_String(DictionaryPrinter.Print(typeDict)), path);
+                    typeDataTree.Append(new GH_ObjectWrapper(typeDict), path);
+                    testTree.Append(new GH_String(DictionaryPrinter.Print(typeDict)), path);
                 }
             }
-            DA.SetDataTree(0, TypeDictionary);
-            DA.SetDataTree(1, TestDictionary);
+            DA.SetDataTree(0, typeDataTree);
+            DA.SetDataTree(1, testTree);
         }
 
         protected override System.Drawing.Bitmap Icon => Properties.Resources.typeData;

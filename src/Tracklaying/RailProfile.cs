@@ -138,13 +138,12 @@ namespace BrireMex.Tracklaying
                     Point3d targetPoint = new Point3d(0, heightValue * heightScale, 0);
                     Point3d basePoint = Plane.WorldXY.Origin;
                     // The offset runs along Y, the rail's height in the XY plane the profile lies in.
-                    Vector3d zOffset = targetPoint - basePoint;
-                    Transform translation = Transform.Translation(zOffset);
+                    Vector3d heightOffset = targetPoint - basePoint;
+                    Transform translation = Transform.Translation(heightOffset);
                     profile.Transform(translation);
 
                     // 输出结果
-                    (GH_Curve geometry, GH_Path path) outputTuple = (new GH_Curve(profile), path);
-                    outputTree.Append(outputTuple.geometry, outputTuple.path);
+                    outputTree.Append(new GH_Curve(profile), path);
                 }
             }
             DA.SetDataTree(0, outputTree);

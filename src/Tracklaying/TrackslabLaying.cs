@@ -40,18 +40,18 @@ namespace BrireMex.Tracklaying
 
             foreach (GH_Path path in intervalsTree.Paths)
             {
-                var intsList = intervalsTree.get_Branch(path); var gapsList = (gapsTree.PathExists(path)) ? gapsTree.get_Branch(path) : new List<GH_Number>();
+                var intervalsList = intervalsTree.get_Branch(path); var gapsList = (gapsTree.PathExists(path)) ? gapsTree.get_Branch(path) : new List<GH_Number>();
                 var avoidances = GetDictList(avoidTree, path);
                 var brokens = GetDictList(brokenTree, path).Select(b => new Broken { OldSTA = Convert.ToDouble(b["OldSTA"]), Diff = Convert.ToDouble(b["BrokenChainage"]), Mark = b.ContainsKey("Mark") ? b["Mark"].ToString() : "" }).ToList();
 
-                for (int r = 0; r < intsList.Count; r++)
+                for (int r = 0; r < intervalsList.Count; r++)
                 {
-                    Interval totalInterval = ((GH_Interval)intsList[r]).Value;
+                    Interval totalInterval = ((GH_Interval)intervalsList[r]).Value;
                     // Gaps pair with intervals by index in the same branch. A missing gap defaults
                     // to 0.
                     double globalDesignGap = r < gapsList.Count ? ((GH_Number)gapsList[r]).Value : 0;
 
-                    // 4.3 避让点拆分板隙
+                    // 避让点拆分板隙
                     var subIntervals = SplitIntervalByAvoidances(totalInterval, avoidances, globalDesignGap);
 
                     // 预留CSV表头上浮插槽
@@ -72,14 +72,14 @@ namespace BrireMex.Tracklaying
                         double zeroBrokenSum = subBrokens.Where(b => Math.Abs(b.Diff) < 0.01).Sum(b => b.Diff);
                         double adjustedTotalLengthNoGaps = totalDistance + positiveBrokenSum; // baseDistance (已经包含了00型的增减)
 
-                        // 2.1 & 2.2 & 2.3 寻找所有整数方案
+                        // 寻找所有整数方案
                         List<Combo> allCombos = new List<Combo>();
                         int[] counts = new int[slabLengths.Count];
                         FindCombos(0, 0, 0, counts, slabLengths, adjustedTotalLengthNoGaps, sub.DesignGap, allCombos);
 
                         if (allCombos.Count == 0) continue;
 
-                        // 2.6 过滤最大调缝次数
+                        // 过滤最大调缝次数
                         int minTimes = allCombos.Min(c => Math.Abs(c.Times));
                         // The allowed extra steps are 10% of the smallest |Times|, rounded up,
                         // with a cap of 10. Example: minTimes = 37 gives ceil(3.7) = 4, so t_upper
@@ -89,11 +89,11 @@ namespace BrireMex.Tracklaying
 
                         var prunedCombos = allCombos.Where(c => Math.Abs(c.Times) <= t_upper).ToList();
 
-                        // 2.7 截取板块总数前五 (同时为了代码过滤)
+                        // 截取板块总数前五 (同时为了代码过滤)
                         var topNs = prunedCombos.Select(c => c.N).Distinct().OrderBy(n => n).Take(5).ToList();
                         var top5Combos = prunedCombos.Where(c => topNs.Contains(c.N)).ToList();
 
-                        // 2.8 组合排序: 优先大块板
+                        // 组合排序: 优先大块板
                         top5Combos.Sort((c1, c2) =>
                         {
                             for (int i = 0; i < slabLengths.Count; i++)
@@ -103,7 +103,7 @@ namespace BrireMex.Tracklaying
                             return 0;
                         });
 
-                        // 2.9 极值校验与调缝
+                        // 极值校验与调缝
                         Combo bestCombo = null;
                         double[] finalGaps = null;
                         foreach (var combo in top5Combos)
@@ -118,7 +118,7 @@ namespace BrireMex.Tracklaying
                             }
                         }
 
-                        // 2.9.4 & 2.9.5 落空则继续优化
+                        // 落空则继续优化
                         if (bestCombo == null) continue;
 
                         // 生成最终平铺数据
@@ -166,13 +166,13 @@ namespace BrireMex.Tracklaying
 
                         if (slabN <= 1) { minGap = sub.DesignGap; maxGap = sub.DesignGap; }
 
-                        // 3.3 推送引擎监控
+                        // 推送引擎监控
                         string brokenStr = subBrokens.Count > 0 ? $" | 包含断链:{subBrokens.Count}处" : "";
                         string sumStr = $"区间[{sub.T0:F4} - {sub.T1:F4}] | 板缝极值:[{minGap:F4}, {maxGap:F4}] | 调缝:{bestCombo.Times}次 | {string.Join(", ", slabLengths.Select((len, idx) => $"{len}m:{bestCombo.Counts[idx]}块").Where(s => !s.EndsWith(":0块")))}{brokenStr}";
                         sumTree.Append(new GH_String(sumStr), path);
                     }
 
-                    // 4.4 简化版Mark匹配并出表
+                    // 简化版Mark匹配并出表
                     for (int i = 0; i < pathSlabs.Count; i++)
                     {
                         TempSlab item = pathSlabs[i];
@@ -204,13 +204,13 @@ namespace BrireMex.Tracklaying
         // 算法组件
         // =========================================================
 
-        // 1.12 最大块算法 (递归回溯态)
+        // 最大块算法 (递归回溯态)
         private void FindCombos(int typeIdx, double currentOcc, double currentSlabLen, int[] counts, List<double> lengths, double L, double gap, List<Combo> results)
         {
             if (typeIdx == lengths.Count)
             {
                 double occ = Math.Abs(L - currentOcc);
-                // 2.2 容差约束极大占位误差 (规定规划占位必须小于最小板长)
+                // 容差约束极大占位误差 (规定规划占位必须小于最小板长)
                 if (occ < lengths.Min())
                 {
                     // Times is the remaining misfit in 0.01 units, and its sign gives the
@@ -240,7 +240,7 @@ namespace BrireMex.Tracklaying
             }
         }
 
-        // 2.9 第一段：极值校验与来回调缝 (赋值达到设计框架下的范围线)
+        // 极值校验与来回调缝 (赋值达到设计框架下的范围线)
         private bool TryAdjustGaps(Combo combo, double gap, double minG, double maxG, out double[] finalGaps)
         {
             int N = combo.N;
@@ -287,7 +287,7 @@ namespace BrireMex.Tracklaying
         }
 
         // =========================================================
-        // 2.x 分段引擎：源于边界时剔除单点需求干扰与计算避免针对需求的连续防漏
+        // 分段引擎：源于边界时剔除单点需求干扰与计算避免针对需求的连续防漏
         // =========================================================
         private class SubInterval
         {
@@ -386,7 +386,7 @@ namespace BrireMex.Tracklaying
             return subs.Where(s => s.T1 - s.T0 >= 0.001).ToList();
         }
 
-        // 4.4 标记Mark匹配 (简化版Mark合并)
+        // 标记Mark匹配 (简化版Mark合并)
         private string GetMarks(double startSTA, double endSTA, double frontGap, double backGap, List<Dictionary<string, object>> avoids, List<Broken> brokens)
         {
             List<string> marks = new List<string>();

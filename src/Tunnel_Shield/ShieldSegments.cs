@@ -50,24 +50,21 @@ namespace BrireMex.Tunnel_Shield
             GH_Structure<GH_Brep> breps = ToJoints.CreateSegments(basic, segment, joints);
 
             //生成孔洞
-            var L_breps = new List<Brep>();
+            var adjacentSegments = new List<Brep>();
             // This returns the circles and gives back vectors, axes and edge points through out
             // parameters. The handhole and profile steps below use those results.
-            var L_circs = MakeHoles.GetVectorsAndAxis(basic, segment, holes, part, out var L_vectors, out var L_axis, out var L_center_ss_edge_pts, out var L_end_ss_edge_pts);
-            var L_handholes = MakeHoles.GetEdgePtsOfHandholes(basic, holes, L_circs, L_vectors, L_axis, L_center_ss_edge_pts);
-            var L_ptsTree = L_vectors;
-            var L_polyTree = L_circs;
-            var L_normalTree = L_handholes;
-            var L_breps2 = MakeHoles.GetProfileOfHandholes(holes, L_handholes, L_vectors, L_circs);
+            var circles = MakeHoles.GetVectorsAndAxis(basic, segment, holes, part, out var vectors, out var axis, out var centerEdgePoints, out var endEdgePoints);
+            var handholes = MakeHoles.GetEdgePtsOfHandholes(basic, holes, circles, vectors, axis, centerEdgePoints);
+            var profiles = MakeHoles.GetProfileOfHandholes(holes, handholes, vectors, circles);
 
             // Outputs 2 to 5 carry the handhole, vector, circle and profile results. They do not
             // match the segment and bolt names used in registration. Output 1 gets an empty list.
             DA.SetDataTree(0, breps);
-            DA.SetDataList(1, L_breps);
-            DA.SetDataTree(2, L_normalTree);
-            DA.SetDataTree(3, L_ptsTree);
-            DA.SetDataTree(4, L_polyTree);
-            DA.SetDataTree(5, L_breps2);
+            DA.SetDataList(1, adjacentSegments);
+            DA.SetDataTree(2, handholes);
+            DA.SetDataTree(3, vectors);
+            DA.SetDataTree(4, circles);
+            DA.SetDataTree(5, profiles);
         }
 
         protected override System.Drawing.Bitmap Icon => Properties.Resources.shieldsegments;

@@ -38,7 +38,6 @@ namespace BrireMex.Tunnel_Shield
             Interval interval = new Interval();
             double thickness = 0.0;
             double fillet = 0.0;
-            Parts part = new Parts();
             DA.GetData(0, ref count);
             DA.GetData(1, ref interval);
             DA.GetData(2, ref thickness);
@@ -90,7 +89,7 @@ namespace BrireMex.Tunnel_Shield
                 var boltHoleField = typeof(Parts).GetField("_boltHoleDegrees", BindingFlags.Instance | BindingFlags.NonPublic);
                 // All rotations use the default Basic origin, not the origin of a Basic object
                 // passed in by the user.
-                Point3d origid = basic.BasePlane.Origin;
+                Point3d origin = basic.BasePlane.Origin;
                 double rotationStep = (360.0) / count;
 
                 // This produces count + 1 transforms. Index 0 is the identity, and the holes
@@ -105,7 +104,7 @@ namespace BrireMex.Tunnel_Shield
                         1 => startDegree,     // 第二个元素，角度startDegree
                         _ => startDegree + (i - 1) * rotationStep // 后续元素
                     };
-                    return Transform.Rotation(RhinoMath.ToRadians(degree), origid);
+                    return Transform.Rotation(RhinoMath.ToRadians(degree), origin);
                 })
                 .ToList();
 
@@ -119,8 +118,8 @@ namespace BrireMex.Tunnel_Shield
                 var innerRadiusProperty = typeof(Parts).GetProperty("InnerRadiusOfGasket");
                 innerRadiusProperty?.SetValue(parts, interval.Min);
 
-                var outterRadiusProperty = typeof(Parts).GetProperty("OutterRadiusOfGasket");
-                outterRadiusProperty?.SetValue(parts, interval.Max);
+                var outerRadiusProperty = typeof(Parts).GetProperty("OutterRadiusOfGasket");
+                outerRadiusProperty?.SetValue(parts, interval.Max);
             }
             private static void SetThickness(Parts parts, double thickness)
             {

@@ -161,14 +161,14 @@ namespace BrireMex.Tunnel_Shield
                 }
 
                 // 保存 Name List
-                var nameProperty = typeof(Segment).GetField("_names", BindingFlags.NonPublic | BindingFlags.Instance);
-                nameProperty?.SetValue(segment, names.ToList());
+                var namesField = typeof(Segment).GetField("_names", BindingFlags.NonPublic | BindingFlags.Instance);
+                namesField?.SetValue(segment, names.ToList());
 
 
                 // 3. 赋值 ID
                 var IDs = new List<List<int>> { KIDs, L1L2IDs, BIDs };
-                var listProperty = typeof(Segment).GetField("_IDs", BindingFlags.NonPublic | BindingFlags.Instance);
-                listProperty?.SetValue(segment, IDs);
+                var idsField = typeof(Segment).GetField("_IDs", BindingFlags.NonPublic | BindingFlags.Instance);
+                idsField?.SetValue(segment, IDs);
 
                 // 弧度计算并赋值
                 double KHalfRadian = RhinoMath.ToRadians(degrees[K]) / 2;
@@ -223,7 +223,7 @@ namespace BrireMex.Tunnel_Shield
             }
             private static void SetKeyJointRadians(Segment segment, double degree)
             {
-                var ljAngleProperty = typeof(Segment).GetProperty("KeyJointRadians", BindingFlags.Public | BindingFlags.Instance);
+                var keyJointProperty = typeof(Segment).GetProperty("KeyJointRadians", BindingFlags.Public | BindingFlags.Instance);
                 // The input angle is converted to radians before being stored, after its sign is
                 // dropped.
                 double Radians = RhinoMath.ToRadians(Math.Abs(degree));
@@ -231,7 +231,7 @@ namespace BrireMex.Tunnel_Shield
                 if (Math.Abs(degree) > 50)
                     throw new ArgumentException("Key joint degree should ≤50°\nKey块接缝偏移角度应≤50°！");
 
-                ljAngleProperty?.SetValue(segment, Radians);
+                keyJointProperty?.SetValue(segment, Radians);
             }
             private static void ValidateData(List<double> degrees)
             {
